@@ -1,0 +1,24 @@
+using System;
+using System.Windows.Input;
+
+namespace GALVOTIX.Authenticator;
+public class DelegateCommand : System.Windows.Input.ICommand
+{
+    public Action CommandAction { get; set; }
+    public Func<bool> CanExecuteFunc { get; set; }
+
+    public void Execute(object? parameter)
+    {
+        CommandAction();
+    }
+
+    public bool CanExecute(object? parameter)
+    {
+        return CanExecuteFunc == null || CanExecuteFunc();
+    }
+    public event EventHandler CanExecuteChanged
+    {
+        add { CommandManager.RequerySuggested += value; }
+        remove { CommandManager.RequerySuggested -= value; }
+    }
+}

@@ -1,0 +1,239 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Text;
+using System.Security.Claims;
+using System.Security.Cryptography;
+
+namespace GALVOTIX.Authenticator.Stores
+{
+    public class PasscodeStore
+    {
+        readonly string PasscodeFolderName = "passcodestore";
+        readonly string PasscodeTempName = "passcode.tmp";
+        readonly string PasscodeFileName = "passcode.dat";
+        public bool IsRoaming = false;
+
+        public string SHA256Hash(string data)
+        {
+            SHA256 hash = new SHA256Managed();
+            byte[] hashValue = hash.ComputeHash(Encoding.ASCII.GetBytes(data));
+            StringBuilder sb = new StringBuilder();
+            foreach (byte i in hashValue)
+            {
+                sb.AppendFormat("{0:x2}", i);
+            }
+
+            return sb.ToString();
+        }
+        public bool IsPasscode()
+        {
+            return IsPasscode(IsRoaming);
+        }
+
+        public bool IsPasscode(bool isRoaming)
+        {
+            bool bl = false;
+            var scope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
+            if (isRoaming)
+            {
+                scope |= IsolatedStorageScope.Roaming;
+            }
+            using (var store = IsolatedStorageFile.GetStore(scope, null, null))
+            {
+                if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
+                {
+                    using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                    {
+                        using (var reader = new StreamReader(sr))
+                        {
+                            try
+                            {
+                                String passcode = reader.ReadToEnd();
+                                if (passcode.Length > 10)
+                                {
+                                    bl = true;
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                Console.WriteLine(e.ToString());
+                            }
+                        }
+                    }
+                }
+                else if (!DataMigrationHelper.IsMigrationAttempted())
+                {
+                    var migrationHelper = new DataMigrationHelper();
+                    if (migrationHelper.TryMigrateFromPhysicalPath())
+                    {
+                        if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
+                        {
+
+                            using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                            {
+                                using (var reader = new StreamReader(sr))
+                                {
+                                    try
+                                    {
+                                        String passcode = reader.ReadToEnd();
+                                        if (passcode.Length > 10)
+                                        {
+                                            bl = true;
+                                        }
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        Console.WriteLine(e.ToString());
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                else if (DataMigrationHelper.IsMigrationSuccessful())
+                {
+                    if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
+                    {
+                        using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                        {
+                            using (var reader = new StreamReader(sr))
+                            {
+                                try
+                                {
+                                    String passcode = reader.ReadToEnd();
+                                    if (passcode.Length > 10)
+                                    {
+                                        bl = true;
+                                    }
+                                }
+                                catch (Exception e)
+                                {
+                                    Console.WriteLine(e.ToString());
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return bl;
+        }
+
+        public bool IsSamePasscode(string passcode)
+        {
+            return IsSamePasscode(passcode, IsRoaming);
+        }
+
+        public bool IsSamePasscode(string passcode, bool isRoaming)
+        {
+            bool bl = false;
+            var scope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
+            if (isRoaming)
+            {
+                scope |= IsolatedStorageScope.Roaming;
+            }
+            using (var store = IsolatedStorageFile.GetStore(scope, null, null))
+            {
+                if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
+                {
+                    using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                    {
+                        using (var reader = new StreamReader(sr))
+                        {
+                            try
+                            {
+                                String savedPasscode = reader.ReadToEnd().Trim();
+                                string enterPasscode = SHA256Hash(passcode);
+
+                                if (savedPasscode == enterPasscode)
+                                {
+                                    bl = true;
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                Console.WriteLine(e.ToString());
+                            }
+                        }
+                    }
+                }
+            }
+            return bl;
+        }
+        public bool RemoveUserPasscode()
+        {
+            return RemoveUserPasscode(IsRoaming);
+        }
+
+        public bool RemoveUserPasscode(bool isRoaming)
+        {
+            return SaveToUserStorage(null, isRoaming);
+        }
+        public bool SaveToUserPasscode(string passcode)
+        {
+            return SaveToUserStorage(passcode, IsRoaming);
+        }
+        public bool SaveToUserStorage(string passcode, bool isRoaming)
+        {
+            bool bl = false;
+            var scope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
+            if (isRoaming)
+            {
+                scope |= IsolatedStorageScope.Roaming;
+            }
+            using (var store = IsolatedStorageFile.GetStore(scope, null, null))
+            {
+                if (passcode == null)
+                {
+                    if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
+                    {
+                        store.DeleteFile($"{PasscodeFolderName}/{PasscodeFileName}");
+                    }
+                    return !store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}");
+                }
+                else
+                {
+                    if (!store.DirectoryExists($"{PasscodeFolderName}"))
+                    {
+                        store.CreateDirectory($"{PasscodeFolderName}");
+                    }
+
+                    if (store.FileExists($"{PasscodeFolderName}/{PasscodeTempName}"))
+                    {
+                        store.DeleteFile($"{PasscodeFolderName}/{PasscodeTempName}");
+                    }
+                    using (var sw = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeTempName}", FileMode.CreateNew, store))
+                    {
+                        using (var writer = new StreamWriter(sw))
+                        {
+                            try
+                            {
+                                string hash = SHA256Hash(passcode);
+                                writer.Write(hash);
+                                bl = true;
+                            }
+                            catch (Exception e)
+                            {
+                                Console.WriteLine(e.ToString());
+                            }
+                        }
+                    }
+                    if (bl == true)
+                    {
+                        bl = false;
+                        if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
+                        {
+                            store.DeleteFile($"{PasscodeFolderName}/{PasscodeFileName}");
+                        }
+                        if (!store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
+                        {
+                            store.MoveFile($"{PasscodeFolderName}/{PasscodeTempName}", $"{PasscodeFolderName}/{PasscodeFileName}");
+                            bl = true;
+                        }
+                    }
+                }
+            }
+            return bl;
+        }
+    }
+}
