@@ -2,7 +2,7 @@ using Microsoft.Extensions.DependencyInjection;
 using GALVOTIX.Authenticator.Services;
 using GALVOTIX.Authenticator.Stores;
 using GALVOTIX.Authenticator.ViewModels;
-using GALVOTIX.TaskbarNotification;
+using H.NotifyIcon;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -22,6 +22,9 @@ public partial class App : System.Windows.Application {
     private readonly System.IServiceProvider _serviceProvider;
 
     private IServiceCollection services;
+
+    // Held while this copy runs, so that a second start finds it
+    private System.Threading.Mutex? _instanceMutex;
 
     #region API functions
 
@@ -138,9 +141,35 @@ public partial class App : System.Windows.Application {
         SetMessageHandle();
     }
 
+    protected override void OnStartup(StartupEventArgs e)
+    {
+        base.OnStartup(e);
+
+        message = RegisterWindowMessage("GALVOTIX.Authenticator");
+        _instanceMutex = new System.Threading.Mutex(true, "GALVOTIX.Authenticator", out bool isFirstInstance);
+        if (!isFirstInstance)
+        {
+            // The running copy shows its window (see ComponentDispatcher_ThreadFilterMessage).
+            PostMessage((System.IntPtr)HWND_BROADCAST, message, 827076, 787878);
+            Shutdown();
+            return;
+        }
+
+        var mainWindow = _serviceProvider.GetRequiredService<MainWindow>();
+        _serviceProvider.GetRequiredService<INavigationService>().Navigate();
+        MainWindow = mainWindow;
+        _serviceProvider.GetRequiredService<NavigationStore>().MainWindow = mainWindow;
+        mainWindow.Show();
+        SetMessageHandle();
+
+        _notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
+        _notifyIcon.ForceCreate(false);
+    }
+
     protected override void OnExit(ExitEventArgs e)
     {
-        _notifyIcon!.Dispose();
+        // A second copy ends before it makes a tray icon.
+        _notifyIcon?.Dispose();
 
         base.OnExit(e);
     }

@@ -231,6 +231,8 @@ namespace GALVOTIX.Authenticator
         // both on and a hide has flagged it.
         if (mainViewModel.SettingsStore.IsUpgradeFeatures && mainViewModel.SettingsStore.IsPasscode && mainViewModel.NavigationStore.IsNeedPasscode)
         {
+          // Unlock mode: a "new" or "remove" left by a hide would let Back leave the screen.
+          mainViewModel.NavigationStore.PasscodeMode = "";
           mainViewModel.NavigationStore.NavigationBarViewModel.NavigatePasscodeCommand.Execute(null);
         }
 

@@ -8,7 +8,7 @@ namespace GALVOTIX.Authenticator.Components
     public partial class Layout : UserControl
     {
         /// <summary>
-        /// Loads the XAML; the control holds only an empty grid.
+        /// Loads the XAML: the navigation bar above the screen of the content view model.
         /// </summary>
         public Layout()
         {

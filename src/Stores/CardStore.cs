@@ -37,6 +37,8 @@ namespace GALVOTIX.Authenticator.Stores
         {
             _settingsStore = settingsStore;
             _cardlist = new ObservableCollection<Models.CardModel>();
+            // Every add, insert, removal and load renumbers the cards, so an IndexId is a position.
+            _cardlist.CollectionChanged += (sender, e) => ResetIndexId();
 
             // A missing or undecryptable file leaves the list empty, which is what lets the
             // migration check below run.

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
+using System.Windows.Threading;
 using GALVOTIX.Authenticator.Commands;
 using GALVOTIX.Authenticator.Models;
 using GALVOTIX.Authenticator.Services;
@@ -15,6 +17,7 @@ namespace GALVOTIX.Authenticator.ViewModels {
         private readonly NavigationStore _navigationStore;
         private readonly CardStore _cardStore;
         private readonly SettingsStore _settingsStore;
+        private readonly DispatcherTimer _otpCodeTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
 
         public ICommand NavigateEditCommand { get; }
 
@@ -59,6 +62,32 @@ namespace GALVOTIX.Authenticator.ViewModels {
             _cardStore.CardEdited += OnCardEdited;
 
             NavigateEditCommand = new NavigateCommand(addNavigationService);
+
+            UpdateOtpCodes();
+            _otpCodeTimer.Tick += (sender, e) => UpdateOtpCodes();
+            _otpCodeTimer.Start();
+        }
+
+        /// <summary>
+        /// Runs every second while the list shows. A code revealed by a click (Masked 10) counts
+        /// down one a second and is masked again at 1.
+        /// </summary>
+        private void UpdateOtpCodes()
+        {
+            foreach (CardModel card in CardList)
+            {
+                if (card.Masked > 1)
+                {
+                    card.Masked -= 1;
+                }
+                card.UpdateOtpCode();
+            }
+        }
+
+        public override void Dispose()
+        {
+            _otpCodeTimer.Stop();
+            base.Dispose();
         }
 
         private void OnChangedSettings(object sender, PropertyChangedEventArgs e) {

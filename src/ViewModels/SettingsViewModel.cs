@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using GALVOTIX.Authenticator.Services;
 using GALVOTIX.Authenticator.Stores;
 using GALVOTIX.Authenticator.Components;
-using GALVOTIX.Authenticator.Components.Notification;
 
 using Microsoft.Win32;
 

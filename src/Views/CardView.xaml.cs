@@ -28,7 +28,7 @@ namespace GALVOTIX.Authenticator.Views
             InitializeComponent();
             // Watching Items rather than CardList keeps the empty panel in step with what the
             // ListBox actually shows.
-            OTPCardListBox.Items.CollectionChanged += otpCardListBox_CollectionChanged;
+            ((INotifyCollectionChanged)OTPCardListBox.Items).CollectionChanged += otpCardListBox_CollectionChanged;
         }
 
         private void UserControl_Loaded(object sender, System.Windows.RoutedEventArgs e)
@@ -218,6 +218,7 @@ namespace GALVOTIX.Authenticator.Views
                     // The counter is saved right away, since a counter-based code must not reuse a
                     // value after a restart.
                     selectedCard.Counter += 1;
+                    selectedCard.UpdateOtpCode();
 
                     // 카운터 값을 card.json 파일에 저장
                     SaveToUserStorage();
