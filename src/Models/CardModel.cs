@@ -38,6 +38,7 @@ namespace GALVOTIX.Authenticator.Models
         private string _mode = "";
         private int _counter;
         private int _masked;
+        private int _copied;
         private string _code = "";
         private Visibility _totpVisibility;
         private Visibility _hotpVisibility;
@@ -101,9 +102,11 @@ namespace GALVOTIX.Authenticator.Models
         }
 
         /// <summary>
-        /// Marks a copy of the code; CardView sets it.
+        /// Seconds left to show "Copied" after a copy of the code; CardView sets it and
+        /// CardViewModel counts it down. Not saved.
         /// </summary>
-        public int Copied { get; set; }
+        [JsonIgnore]
+        public int Copied { get => _copied; set => SetField(ref _copied, value); }
 
         /// <summary>
         /// The code from the last UpdateOtpCode, or a mask of its length while Masked is 1.

@@ -70,7 +70,7 @@ namespace GALVOTIX.Authenticator.ViewModels {
 
         /// <summary>
         /// Runs every second while the list shows. A code revealed by a click (Masked 10) counts
-        /// down one a second and is masked again at 1.
+        /// down one a second and is masked again at 1; the "Copied" mark counts down to 0.
         /// </summary>
         private void UpdateOtpCodes()
         {
@@ -79,6 +79,10 @@ namespace GALVOTIX.Authenticator.ViewModels {
                 if (card.Masked > 1)
                 {
                     card.Masked -= 1;
+                }
+                if (card.Copied > 0)
+                {
+                    card.Copied -= 1;
                 }
                 card.UpdateOtpCode();
             }
