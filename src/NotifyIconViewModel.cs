@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using GALVOTIX.Authenticator.ViewModels;
 
 namespace GALVOTIX.Authenticator
 {
@@ -53,6 +54,12 @@ namespace GALVOTIX.Authenticator
                     {
                         if (Application.Current.MainWindow != null)
                         {
+                            // As the Close button and auto hide do, so that the passcode is asked
+                            // for when the window comes back.
+                            if (Application.Current.MainWindow.DataContext is MainViewModel mainViewModel)
+                            {
+                                mainViewModel.NavigationStore.IsNeedPasscode = true;
+                            }
                             Application.Current.MainWindow.Hide();
                         }
                     }
