@@ -106,12 +106,12 @@ namespace GALVOTIX.Authenticator.Stores
                             result = CopyToNewLocationAlternative(parentFolder, foundFiles);
                         }
 
+                        // A folder that cannot be copied is skipped and the search goes on.
                         if (result)
                         {
                             DeleteSourceData(parentFolder, foundFiles);
+                            return result;
                         }
-
-                        return result;
                     }
                 }
 
@@ -157,9 +157,10 @@ namespace GALVOTIX.Authenticator.Stores
                                 var fileName = Path.GetFileName(sourceFile);
                                 var targetFilePath = Path.Combine(storeFolder, fileName);
 
+                                // CreateNew: a file the current store already holds is never overwritten.
                                 using (var sourceStream = new FileStream(sourceFile, FileMode.Open, FileAccess.Read))
                                 {
-                                    using (var targetStream = new IsolatedStorageFileStream(targetFilePath, FileMode.Create, store))
+                                    using (var targetStream = new IsolatedStorageFileStream(targetFilePath, FileMode.CreateNew, store))
                                     {
                                         sourceStream.CopyTo(targetStream);
                                     }
@@ -386,7 +387,7 @@ namespace GALVOTIX.Authenticator.Stores
 
                                 using (var sourceStream = new FileStream(sourceFile, FileMode.Open, FileAccess.Read))
                                 {
-                                    using (var targetStream = new IsolatedStorageFileStream(targetFilePath, FileMode.Create, store))
+                                    using (var targetStream = new IsolatedStorageFileStream(targetFilePath, FileMode.CreateNew, store))
                                     {
                                         sourceStream.CopyTo(targetStream);
                                     }
@@ -396,6 +397,8 @@ namespace GALVOTIX.Authenticator.Stores
                             }
                             catch (Exception)
                             {
+                                // A file that was not copied is not deleted from the source.
+                                foundFiles.Remove(sourceFile);
                             }
                         }
                     }

@@ -12,8 +12,13 @@ namespace GALVOTIX.Authenticator.Stores
         readonly string PasscodeFolderName = "passcodestore";
         readonly string PasscodeTempName = "passcode.tmp";
         readonly string PasscodeFileName = "passcode.dat";
+        readonly int PasscodeHashIterations = 600000;
         public bool IsRoaming = false;
 
+        /// <summary>
+        /// The unsalted hash of a passcode file written before PasscodeHash; such a file is still
+        /// read, and written again as a PasscodeHash once its passcode is entered.
+        /// </summary>
         public string SHA256Hash(string data)
         {
             SHA256 hash = new SHA256Managed();
@@ -25,6 +30,15 @@ namespace GALVOTIX.Authenticator.Stores
             }
 
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// A salted PBKDF2 (SHA-256) hash of the passcode, kept as "salt:hash" in hex.
+        /// </summary>
+        public string PasscodeHash(string passcode, string salt)
+        {
+            byte[] hashValue = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(passcode), Convert.FromHexString(salt), PasscodeHashIterations, HashAlgorithmName.SHA256, 32);
+            return salt + ":" + Convert.ToHexString(hashValue);
         }
         public bool IsPasscode()
         {
@@ -127,6 +141,7 @@ namespace GALVOTIX.Authenticator.Stores
         public bool IsSamePasscode(string passcode, bool isRoaming)
         {
             bool bl = false;
+            bool isUnsalted = false;
             var scope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
             if (isRoaming)
             {
@@ -143,7 +158,8 @@ namespace GALVOTIX.Authenticator.Stores
                             try
                             {
                                 String savedPasscode = reader.ReadToEnd().Trim();
-                                string enterPasscode = SHA256Hash(passcode);
+                                isUnsalted = !savedPasscode.Contains(':');
+                                string enterPasscode = isUnsalted ? SHA256Hash(passcode) : PasscodeHash(passcode, savedPasscode.Split(':')[0]);
 
                                 if (savedPasscode == enterPasscode)
                                 {
@@ -157,6 +173,10 @@ namespace GALVOTIX.Authenticator.Stores
                         }
                     }
                 }
+            }
+            if (bl && isUnsalted)
+            {
+                SaveToUserStorage(passcode, isRoaming);
             }
             return bl;
         }
@@ -208,7 +228,7 @@ namespace GALVOTIX.Authenticator.Stores
                         {
                             try
                             {
-                                string hash = SHA256Hash(passcode);
+                                string hash = PasscodeHash(passcode, Convert.ToHexString(RandomNumberGenerator.GetBytes(16)));
                                 writer.Write(hash);
                                 bl = true;
                             }
