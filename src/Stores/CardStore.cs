@@ -147,9 +147,10 @@ namespace GALVOTIX.Authenticator.Stores
                         card.Masked = 1;
 
                     // Account and issuer may be stored URL-encoded; decoding here means a value
-                    // like "a%40b" shows as "a@b".
-                    card.Account = System.Web.HttpUtility.UrlDecode(card.Account);
-                    card.Issuer = System.Web.HttpUtility.UrlDecode(card.Issuer);
+                    // like "a%40b" shows as "a@b". Only percent sequences are decoded, so a plus
+                    // sign in plain text such as "me+tag@example.com" is kept on every load.
+                    card.Account = Uri.UnescapeDataString(card.Account ?? "");
+                    card.Issuer = Uri.UnescapeDataString(card.Issuer ?? "");
 
                     // Cards are added straight to the collection, so CardAdded is not raised and
                     // loading does not trigger a save.
