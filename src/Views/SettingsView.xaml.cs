@@ -228,7 +228,7 @@ namespace GALVOTIX.Authenticator.Views
                     string passphrase = passwordForm.Passphrase();
 
                     // Each SetCryptoKey is paired with ReleaseCryptoKey below on both the success
-                    // and the failure branch. An exception in between skips the release.
+                    // and the failure branch; a failed file write is caught before the release.
                     DllCommand.SetCryptoKey(passphrase, (uint)passphrase.Length);
 
                     // The output buffer starts at twice the input length in characters, for
@@ -243,9 +243,17 @@ namespace GALVOTIX.Authenticator.Views
                         // any change to the text or to the order here must be mirrored there.
                         string contents = "---BEGIN ENCRYPTED OTP TOKENS---" + "\n" + outStr + "\n" + "---END ENCRYPTED OTP TOKENS---";
 
-                        File.WriteAllText(saveFileDialog.FileName, contents);
+                        try
+                        {
+                            File.WriteAllText(saveFileDialog.FileName, contents);
 
-                        MessageBoxEx.Show(null, "Encrypted credentials data was stored to the PEM file.", "Backup");
+                            MessageBoxEx.Show(null, "Encrypted credentials data was stored to the PEM file.", "Backup");
+                        }
+                        catch (Exception err)
+                        {
+                            Console.WriteLine(err.Message);
+                            MessageBoxEx.Show(null, "Backup has failed.", "Backup");
+                        }
                     }
                     else
                     {
@@ -356,7 +364,7 @@ namespace GALVOTIX.Authenticator.Views
             string version = "1.0.1.5";
             if (version != null)
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 httpClient.BaseAddress = new Uri("https://cdn.galvotix.org");
 
@@ -366,34 +374,41 @@ namespace GALVOTIX.Authenticator.Views
                 };
 
                 var filePath = "authenticator/v" + version.ToString() + "/version.txt";
-                // Send the request and get the response
-                using (HttpResponseMessage response = await httpClient.GetAsync(filePath))
+                try
                 {
-                    var responseResult = await response.Content.ReadAsStringAsync();
-                    string? latestVersion = responseResult;
-                    if (latestVersion != null)
+                    // Send the request and get the response
+                    using (HttpResponseMessage response = await httpClient.GetAsync(filePath))
                     {
-                        latestVersion = latestVersion.Trim();
-                        if (version.ToString().Length == latestVersion.Length && version.ToString() != latestVersion)
+                        var responseResult = await response.Content.ReadAsStringAsync();
+                        string? latestVersion = responseResult;
+                        if (latestVersion != null)
                         {
-                            string message = "Current Version : " + version.ToString() + "\n"
-                                           + "New version : " + latestVersion;
-                            if (MessageBoxEx.Show(
-                                    "An updated version is now available. Would you like to visit update site for more informations?" + "\n"
-                                    + "\n"
-                                    + message, 
-                                    "Update",
-                                    MessageBoxButton.YesNo, 
-                                    MessageBoxImage.Information
-                            ) == MessageBoxResult.Yes){
-                                // UseShellExecute is needed on .NET 6 to open a URL in the default
-                                // browser; without it Process.Start tries to run the URL as an
-                                // executable.
-                                var process = new System.Diagnostics.ProcessStartInfo("https://www.galvotix.com/#/windows")
-                                {
-                                    UseShellExecute = true,
-                                };
-                                System.Diagnostics.Process.Start(process);
+                            latestVersion = latestVersion.Trim();
+                            if (Version.TryParse(latestVersion, out Version? newVersion) && newVersion > Version.Parse(version))
+                            {
+                                string message = "Current Version : " + version.ToString() + "\n"
+                                               + "New version : " + latestVersion;
+                                if (MessageBoxEx.Show(
+                                        "An updated version is now available. Would you like to visit update site for more informations?" + "\n"
+                                        + "\n"
+                                        + message, 
+                                        "Update",
+                                        MessageBoxButton.YesNo, 
+                                        MessageBoxImage.Information
+                                ) == MessageBoxResult.Yes){
+                                    // UseShellExecute is needed on .NET 6 to open a URL in the default
+                                    // browser; without it Process.Start tries to run the URL as an
+                                    // executable.
+                                    var process = new System.Diagnostics.ProcessStartInfo("https://www.galvotix.com/#/windows")
+                                    {
+                                        UseShellExecute = true,
+                                    };
+                                    System.Diagnostics.Process.Start(process);
+                                }
+                            }
+                            else
+                            {
+                                MessageBoxEx.Show("No available updated version.", "galvotix.com", MessageBoxButton.OK, MessageBoxImage.Information);
                             }
                         }
                         else
@@ -401,10 +416,12 @@ namespace GALVOTIX.Authenticator.Views
                             MessageBoxEx.Show("No available updated version.", "galvotix.com", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                     }
-                    else
-                    {
-                        MessageBoxEx.Show("No available updated version.", "galvotix.com", MessageBoxButton.OK, MessageBoxImage.Information);
-                    }
+                }
+                catch (Exception err)
+                {
+                    // Offline or the host cannot be reached.
+                    Console.WriteLine(err.Message);
+                    MessageBoxEx.Show("Failed to check for updates.", "galvotix.com", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }            
         }
