@@ -26,7 +26,7 @@ namespace GALVOTIX.Authenticator
     /// </summary>
     private float GetDpiScale()
     {
-      var graphics = Graphics.FromHwnd(IntPtr.Zero);
+      using var graphics = Graphics.FromHwnd(IntPtr.Zero);
       var hdc = graphics.GetHdc();
       var scale = GetDeviceCaps(hdc, LOGPIXELSX);
       graphics.ReleaseHdc(hdc);
@@ -103,7 +103,7 @@ namespace GALVOTIX.Authenticator
     {
       var path = uri.Substring(15);
       var index = path.IndexOf(":", StringComparison.CurrentCulture);
-      if (index > 0)
+      if (index > 0 && index < path.IndexOf("?"))
       {
         return path.Substring(0, index);
       }
@@ -111,14 +111,15 @@ namespace GALVOTIX.Authenticator
     }
     /// <summary>
     /// "Issuer:Account?..." yields the account between the colon and the "?", and "Account?..."
-    /// yields the part before the "?". Without a "?" the result is null.
+    /// (a colon after the "?" does not count) yields the part before the "?". Without a "?" the
+    /// result is null.
     /// </summary>
     private string GetOtpAuthUriAccount(string uri)
     {
       var path = uri.Substring(15);
       var index1 = path.IndexOf(":");
       var index2 = path.IndexOf("?");
-      if (index1 < 0 && index2 > 0)
+      if ((index1 < 0 || index1 > index2) && index2 > 0)
       {
         return path.Substring(0, index2);
       }
@@ -193,17 +194,17 @@ namespace GALVOTIX.Authenticator
                 var counter = GetOtpAuthUriValue(result_text, "counter");
                 var options = GetOtpAuthUriValue(result_text, "options");
 
-                // Missing parameters get default values: 6 digits, a 30-second period, counter 0
-                // and SHA1.
-                if (digits == null || digits.IsEmpty())
+                // Missing or non-numeric parameters get default values: 6 digits, a 30-second
+                // period, counter 0 and SHA1.
+                if (!int.TryParse(digits, out _))
                 {
                   digits = "6";
                 }
-                if (period == null || period.IsEmpty())
+                if (!int.TryParse(period, out _))
                 {
                   period = "30";
                 }
-                if (counter == null || counter.IsEmpty())
+                if (!int.TryParse(counter, out _))
                 {
                   counter = "0";
                 }
