@@ -89,7 +89,7 @@ public partial class AuthWindow : Window
         {
             e.Handled = true;
 
-            PasswordInput.Clear();
+            OkButton_Click(sender, e);
         }
     }
 }
