@@ -83,6 +83,8 @@ namespace GALVOTIX.Authenticator.Components
             encoder.Save(memoryStream);
             memoryStream.Position = 0;
             bitmapImage.BeginInit();
+            // OnLoad decodes during EndInit, before the stream is closed below.
+            bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
             bitmapImage.StreamSource = memoryStream;
             bitmapImage.EndInit();
             memoryStream.Close();
