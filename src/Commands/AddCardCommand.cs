@@ -40,7 +40,7 @@ namespace GALVOTIX.Authenticator.Commands
             if (card.Account.Trim().Length == 0)
             {
                 _addViewModel.IsAccountFocused = false;
-                MessageBoxEx.Show(null, "Account is required. Please enter account.", "Add");
+                MessageBoxEx.Show(null, "Account is required. Please enter account.", _addViewModel.EditMode? "Edit" : "Add");
                 _addViewModel.IsAccountFocused = true;
                 return;
             }
@@ -48,7 +48,7 @@ namespace GALVOTIX.Authenticator.Commands
             if (card.Secret.Trim().Length == 0)
             {
                 _addViewModel.IsSecretFocused = false;
-                MessageBoxEx.Show(null, "Secret is required. Please enter secret.", "Add");
+                MessageBoxEx.Show(null, "Secret is required. Please enter secret.", _addViewModel.EditMode? "Edit" : "Add");
                 _addViewModel.IsSecretFocused = true;
                 return;
             }

@@ -130,7 +130,7 @@ namespace GALVOTIX.Authenticator.Components
                 UpdateSwitch();
 
                 // Say that something has changed
-                OnPropertyChanged("IsDisable");
+                OnPropertyChanged(nameof(IsDisabled));
             }
         }
 
