@@ -29,7 +29,7 @@ namespace GALVOTIX.Authenticator.Components
 
             // Domain-joined machines validate against the domain, others against local machine
             // accounts.
-            if (InDomain() == true)
+            if (InDomain())
             {
                 ctxType = System.DirectoryServices.AccountManagement.ContextType.Domain;
             }
@@ -49,10 +49,6 @@ namespace GALVOTIX.Authenticator.Components
                 // to the caller.
                 isValid = false;
             }
-            catch (Exception)
-            {
-                throw;
-            }
 
             return isValid;
         }
@@ -60,18 +56,18 @@ namespace GALVOTIX.Authenticator.Components
         public static bool InDomain()
         {
             // True unless no computer domain is found; other exceptions from the lookup propagate.
-            bool b = true;
+            bool inDomain = true;
 
             try
             {
-                var domain = System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain();
+                System.DirectoryServices.ActiveDirectory.Domain.GetComputerDomain();
             }
             catch (System.DirectoryServices.ActiveDirectory.ActiveDirectoryObjectNotFoundException)
             {
-                b = false;
+                inDomain = false;
             }
 
-            return b;
+            return inDomain;
         }
     }
 }

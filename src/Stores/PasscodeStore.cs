@@ -47,7 +47,7 @@ namespace GALVOTIX.Authenticator.Stores
 
         public bool IsPasscode(bool isRoaming)
         {
-            bool bl = false;
+            bool hasPasscode = false;
             var scope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
             if (isRoaming)
             {
@@ -57,16 +57,16 @@ namespace GALVOTIX.Authenticator.Stores
             {
                 if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
                 {
-                    using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                    using (var stream = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
                     {
-                        using (var reader = new StreamReader(sr))
+                        using (var reader = new StreamReader(stream))
                         {
                             try
                             {
                                 String passcode = reader.ReadToEnd();
                                 if (passcode.Length > 10)
                                 {
-                                    bl = true;
+                                    hasPasscode = true;
                                 }
                             }
                             catch (Exception e)
@@ -84,16 +84,16 @@ namespace GALVOTIX.Authenticator.Stores
                         if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
                         {
 
-                            using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                            using (var stream = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
                             {
-                                using (var reader = new StreamReader(sr))
+                                using (var reader = new StreamReader(stream))
                                 {
                                     try
                                     {
                                         String passcode = reader.ReadToEnd();
                                         if (passcode.Length > 10)
                                         {
-                                            bl = true;
+                                            hasPasscode = true;
                                         }
                                     }
                                     catch (Exception e)
@@ -109,16 +109,16 @@ namespace GALVOTIX.Authenticator.Stores
                 {
                     if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
                     {
-                        using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                        using (var stream = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
                         {
-                            using (var reader = new StreamReader(sr))
+                            using (var reader = new StreamReader(stream))
                             {
                                 try
                                 {
                                     String passcode = reader.ReadToEnd();
                                     if (passcode.Length > 10)
                                     {
-                                        bl = true;
+                                        hasPasscode = true;
                                     }
                                 }
                                 catch (Exception e)
@@ -130,7 +130,7 @@ namespace GALVOTIX.Authenticator.Stores
                     }
                 }
             }
-            return bl;
+            return hasPasscode;
         }
 
         public bool IsSamePasscode(string passcode)
@@ -140,7 +140,7 @@ namespace GALVOTIX.Authenticator.Stores
 
         public bool IsSamePasscode(string passcode, bool isRoaming)
         {
-            bool bl = false;
+            bool isSame = false;
             bool isUnsalted = false;
             var scope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
             if (isRoaming)
@@ -151,9 +151,9 @@ namespace GALVOTIX.Authenticator.Stores
             {
                 if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
                 {
-                    using (var sr = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
+                    using (var stream = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeFileName}", FileMode.Open, store))
                     {
-                        using (var reader = new StreamReader(sr))
+                        using (var reader = new StreamReader(stream))
                         {
                             try
                             {
@@ -163,7 +163,7 @@ namespace GALVOTIX.Authenticator.Stores
 
                                 if (savedPasscode == enterPasscode)
                                 {
-                                    bl = true;
+                                    isSame = true;
                                 }
                             }
                             catch (Exception e)
@@ -174,11 +174,11 @@ namespace GALVOTIX.Authenticator.Stores
                     }
                 }
             }
-            if (bl && isUnsalted)
+            if (isSame && isUnsalted)
             {
                 SaveToUserStorage(passcode, isRoaming);
             }
-            return bl;
+            return isSame;
         }
         public bool RemoveUserPasscode()
         {
@@ -195,7 +195,7 @@ namespace GALVOTIX.Authenticator.Stores
         }
         public bool SaveToUserStorage(string passcode, bool isRoaming)
         {
-            bool bl = false;
+            bool isSaved = false;
             var scope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
             if (isRoaming)
             {
@@ -222,15 +222,15 @@ namespace GALVOTIX.Authenticator.Stores
                     {
                         store.DeleteFile($"{PasscodeFolderName}/{PasscodeTempName}");
                     }
-                    using (var sw = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeTempName}", FileMode.CreateNew, store))
+                    using (var stream = new IsolatedStorageFileStream($"{PasscodeFolderName}/{PasscodeTempName}", FileMode.CreateNew, store))
                     {
-                        using (var writer = new StreamWriter(sw))
+                        using (var writer = new StreamWriter(stream))
                         {
                             try
                             {
                                 string hash = PasscodeHash(passcode, Convert.ToHexString(RandomNumberGenerator.GetBytes(16)));
                                 writer.Write(hash);
-                                bl = true;
+                                isSaved = true;
                             }
                             catch (Exception e)
                             {
@@ -238,9 +238,9 @@ namespace GALVOTIX.Authenticator.Stores
                             }
                         }
                     }
-                    if (bl == true)
+                    if (isSaved)
                     {
-                        bl = false;
+                        isSaved = false;
                         if (store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
                         {
                             store.DeleteFile($"{PasscodeFolderName}/{PasscodeFileName}");
@@ -248,12 +248,12 @@ namespace GALVOTIX.Authenticator.Stores
                         if (!store.FileExists($"{PasscodeFolderName}/{PasscodeFileName}"))
                         {
                             store.MoveFile($"{PasscodeFolderName}/{PasscodeTempName}", $"{PasscodeFolderName}/{PasscodeFileName}");
-                            bl = true;
+                            isSaved = true;
                         }
                     }
                 }
             }
-            return bl;
+            return isSaved;
         }
     }
 }

@@ -274,7 +274,7 @@ namespace GALVOTIX.Authenticator.Stores
         // === Storage methods ==========================================
         public bool LoadFromUserStorage(bool isRoaming)
         {
-            bool isMigrated = false;
+            bool isLoaded = false;
             // This scope, including the roaming flag, must match SaveToUserStorage, or the two
             // methods open different stores.
             IsolatedStorageScope isolatedScope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
@@ -300,7 +300,7 @@ namespace GALVOTIX.Authenticator.Stores
                                 try
                                 {
                                     SettingModel = JsonConvert.DeserializeObject<SettingModel>(jsonText);
-                                    isMigrated = true;
+                                    isLoaded = true;
                                 }
                                 catch (Exception ex)
                                 {
@@ -321,10 +321,10 @@ namespace GALVOTIX.Authenticator.Stores
                 {
                     // No file means a first run. The default model stands and the load counts as
                     // successful.
-                    isMigrated = true;
+                    isLoaded = true;
                 }
             }
-            return isMigrated;
+            return isLoaded;
         }
 
         public bool SaveToUserStorage()
@@ -334,7 +334,7 @@ namespace GALVOTIX.Authenticator.Stores
 
         public bool SaveToUserStorage(bool isRoaming)
         {
-            bool isMigrated = false;
+            bool isSaved = false;
             IsolatedStorageScope isolatedScope = IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly;
             if (isRoaming)
             {
@@ -361,17 +361,17 @@ namespace GALVOTIX.Authenticator.Stores
                     {
                         string jsonText = JsonConvert.SerializeObject(SettingModel);
                         writer.WriteLine(jsonText);
-                        isMigrated = true;
+                        isSaved = true;
                     }
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex.ToString());
                     }
                 }
-                if (isMigrated)
+                if (isSaved)
                 {
                     // Success counts again only once the temp file has been moved into place.
-                    isMigrated = false;
+                    isSaved = false;
                     if (isolatedStorage.FileExists(StoreFolderName + "/" + StoreFileName))
                     {
                         isolatedStorage.DeleteFile(StoreFolderName + "/" + StoreFileName);
@@ -381,11 +381,11 @@ namespace GALVOTIX.Authenticator.Stores
                     if (!isolatedStorage.FileExists(StoreFolderName + "/" + StoreFileName))
                     {
                         isolatedStorage.MoveFile(StoreFolderName + "/" + StoreTempName, StoreFolderName + "/" + StoreFileName);
-                        isMigrated = true;
+                        isSaved = true;
                     }
                 }
             }
-            return isMigrated;
+            return isSaved;
         }
     }
 }

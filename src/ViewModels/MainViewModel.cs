@@ -60,7 +60,7 @@ namespace GALVOTIX.Authenticator.ViewModels {
 		public void Activated()
 		{
             // Raised with these names so views listening for activation changes can react.
-            OnPropertyChanged("Activited");
+            OnPropertyChanged("Activated");
 		}
 
 		public void Deactivated()
