@@ -167,32 +167,32 @@ namespace GALVOTIX.Authenticator
         {//コピー
           g.CopyFromScreen(l, t, 0, 0, area.Size);
         }
-        var barcode_reader = new BarcodeReader();
-        var result = barcode_reader.Decode(area);
+        var barcodeReader = new BarcodeReader();
+        var result = barcodeReader.Decode(area);
         if (result != null)
         {
-          string result_text = result.Text;
+          string resultText = result.Text;
 
-          if (IsOtpAuthUri(result_text))
+          if (IsOtpAuthUri(resultText))
           {
             // The URI is decoded before parsing, so an encoded ":" between issuer and account is
             // recognised as the separator.
-            result_text = Extensions.UrlDecode(result_text);
+            resultText = Extensions.UrlDecode(resultText);
 
-            var mode = GetOtpAuthUriMode(result_text);
+            var mode = GetOtpAuthUriMode(resultText);
             if (mode != null)
             {
-              var account = GetOtpAuthUriAccount(result_text);
+              var account = GetOtpAuthUriAccount(resultText);
               if (account != null && account.IsNotEmpty())
               {
-                var issuer = GetOtpAuthUriIssuer(result_text);
-                var issuer2 = GetOtpAuthUriValue(result_text, "issuer");
-                var secret = GetOtpAuthUriValue(result_text, "secret");
-                var algorithm = GetOtpAuthUriValue(result_text, "algorithm");
-                var digits = GetOtpAuthUriValue(result_text, "digits");
-                var period = GetOtpAuthUriValue(result_text, "period");
-                var counter = GetOtpAuthUriValue(result_text, "counter");
-                var options = GetOtpAuthUriValue(result_text, "options");
+                var issuer = GetOtpAuthUriIssuer(resultText);
+                var issuerValue = GetOtpAuthUriValue(resultText, "issuer");
+                var secret = GetOtpAuthUriValue(resultText, "secret");
+                var algorithm = GetOtpAuthUriValue(resultText, "algorithm");
+                var digits = GetOtpAuthUriValue(resultText, "digits");
+                var period = GetOtpAuthUriValue(resultText, "period");
+                var counter = GetOtpAuthUriValue(resultText, "counter");
+                var options = GetOtpAuthUriValue(resultText, "options");
 
                 // Missing or non-numeric parameters get default values: 6 digits, a 30-second
                 // period, counter 0 and SHA1.
@@ -210,9 +210,9 @@ namespace GALVOTIX.Authenticator
                 }
                 // The issuer query parameter takes precedence over the label prefix; the account
                 // name is used when neither is present.
-                if (issuer2 != null && issuer2.IsNotEmpty())
+                if (issuerValue != null && issuerValue.IsNotEmpty())
                 {
-                  issuer = issuer2;
+                  issuer = issuerValue;
                 }
                 if (issuer == null || issuer.IsEmpty())
                 {

@@ -300,10 +300,9 @@ namespace GALVOTIX.Authenticator.Stores
             });
         }
 
-        public Models.CardModel FindByIndexId(int IndexId)
+        public Models.CardModel FindByIndexId(int indexId)
         {
-            Models.CardModel card = (Models.CardModel)CardList.FirstOrDefault(X => X.IndexId == IndexId);
-            return card;
+            return CardList.FirstOrDefault(card => card.IndexId == indexId);
         }
 
         /// <summary>

@@ -31,9 +31,9 @@ namespace GALVOTIX.Authenticator.ViewModels {
             _cardStore.SetReorderMode(reorderMode);
         }
 
-        public CardModel FindByIndexId(int IndexId)
+        public CardModel FindByIndexId(int indexId)
         {
-            return _cardStore.FindByIndexId(IndexId);
+            return _cardStore.FindByIndexId(indexId);
         }
 
         public void MoveCard(int fromIndexId, int toIndexId)

@@ -28,7 +28,7 @@ namespace GALVOTIX.Authenticator.Views
         /// Empty context menu assigned to the secret box on load, so the default Cut/Copy/Paste
         /// menu is never offered there.
         /// </summary>
-        private System.Windows.Controls.ContextMenu blah = new System.Windows.Controls.ContextMenu();
+        private System.Windows.Controls.ContextMenu emptyContextMenu = new System.Windows.Controls.ContextMenu();
 
         #region Ctor
         public AddView()
@@ -51,7 +51,7 @@ namespace GALVOTIX.Authenticator.Views
             //
             // Secret 칸에서 복사&붙여 넣기 방지
             //
-            this.SecretTextBox.ContextMenu = blah;
+            this.SecretTextBox.ContextMenu = emptyContextMenu;
         }
 
         /// <summary>

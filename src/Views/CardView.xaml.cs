@@ -107,12 +107,12 @@ namespace GALVOTIX.Authenticator.Views
         {
             // ShowOtpCode 모드에 관계없이 일단 텍스트가 표시되도록한 상태에서
             // 클립보드에 카피.
-            int savedShowOtpCode = card.Masked;
+            int savedMasked = card.Masked;
             card.Copied = 0;
             card.Masked = 0;
             card.UpdateOtpCode();
             Clipboard.SetText(card.OtpCode);
-            card.Masked = savedShowOtpCode;    // 원상복구.
+            card.Masked = savedMasked;    // 원상복구.
 
             // Copied message 카운팅
             card.Copied = 5;
@@ -209,9 +209,9 @@ namespace GALVOTIX.Authenticator.Views
                 Button button = (Button)sender;
                 // Uid carries IndexId as text; a non-numeric Uid throws FormatException, which is
                 // caught so the click does nothing.
-                int value = int.Parse(button.Uid);
+                int indexId = int.Parse(button.Uid);
 
-                CardModel? selectedCard = FindCard(value);
+                CardModel? selectedCard = FindCard(indexId);
                 
                 if (selectedCard != null)
                 {
@@ -271,12 +271,12 @@ namespace GALVOTIX.Authenticator.Views
             }
         }
 
-        private CardModel? FindCard(int IndexId)
+        private CardModel? FindCard(int indexId)
         {
             CardViewModel? viewModel = this.DataContext as CardViewModel;
             if (viewModel != null)
             {
-                return viewModel.FindByIndexId(IndexId);
+                return viewModel.FindByIndexId(indexId);
             }
             else
             {

@@ -199,7 +199,7 @@ namespace GALVOTIX.Authenticator.Views
             return viewModel.SettingsStore.IsTopmostWindow();
         }
 
-        private void backButton_Click(object sender, RoutedEventArgs e)
+        private void backupButton_Click(object sender, RoutedEventArgs e)
         {
             SettingsViewModel viewModel = (SettingsViewModel)this.DataContext;
 
