@@ -119,12 +119,12 @@ public partial class App : System.Windows.Application {
 
     public void NewMainWindow() {
         if( _serviceProvider == null ) {
-            services.AddSingleton<MainWindow>((Func<IServiceProvider, MainWindow>)(s => new MainWindow(
+            services.AddSingleton<MainWindow>(s => new MainWindow(
                 _serviceProvider.GetRequiredService<SettingsStore>()
                 )
                 {
                     DataContext = s.GetRequiredService<MainViewModel>(),
-                }));
+                });
             return;
         }
 

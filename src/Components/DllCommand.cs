@@ -104,7 +104,7 @@ namespace GALVOTIX.Authenticator.Components
         public static bool HotpVerify(string BASE32_SECRET, int ALGORITHM, int DIGITS, long COUNTER, string OTPCODE)
         {
             // Any nonzero result from the library counts as a match.
-            return GALVOTIX_HotpVerify(BASE32_SECRET, ALGORITHM, DIGITS, COUNTER, OTPCODE) == 0 ? false : true;
+            return GALVOTIX_HotpVerify(BASE32_SECRET, ALGORITHM, DIGITS, COUNTER, OTPCODE) != 0;
         }
 
         public static string GenTotpAuthUri(string OTP_AUTH_META_JSON)
@@ -141,7 +141,7 @@ namespace GALVOTIX.Authenticator.Components
 
         public static bool TotpVerify(string BASE32_SECRET, int ALGORITHM, int DIGITS, int INTERVAL, string OTPCODE, int VALID_WINDOW)
         {
-            return GALVOTIX_TotpVerify(BASE32_SECRET, ALGORITHM, DIGITS, INTERVAL, OTPCODE, VALID_WINDOW) == 0 ? false : true;
+            return GALVOTIX_TotpVerify(BASE32_SECRET, ALGORITHM, DIGITS, INTERVAL, OTPCODE, VALID_WINDOW) != 0;
         }
 
         /// <summary>
@@ -149,14 +149,12 @@ namespace GALVOTIX.Authenticator.Components
         /// </summary>
         public static int SetCryptoKey(string cryptoKey, uint cryptoKeyLen)
         {
-            int code = GALVOTIX_SetCryptoKey(cryptoKey, cryptoKeyLen);
-            return code;
+            return GALVOTIX_SetCryptoKey(cryptoKey, cryptoKeyLen);
         }
 
         public static int ReleaseCryptoKey()
         {
-            int code = GALVOTIX_ReleaseCryptoKey();
-            return code;
+            return GALVOTIX_ReleaseCryptoKey();
         }
 
         /// <summary>

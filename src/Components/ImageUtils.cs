@@ -117,9 +117,7 @@ namespace GALVOTIX.Authenticator.Components
             {
                 try
                 {
-                    ImageSource? imageSource = null;
-                    imageSource = StringToImageSource(Icon);
-                    return imageSource;
+                    return StringToImageSource(Icon);
                 }
                 catch (Exception)
                 {
@@ -137,14 +135,12 @@ namespace GALVOTIX.Authenticator.Components
             // A value already starting with "Issuers/" is used as a path; a bare name becomes
             // ../Issuers/<name>.png.
             path = Icon.StartsWith("Issuers/") ? "../" + Icon : "../Issuers/" + Icon + ".png";
-            resourceUri = (Uri?)GetResourceUri(path);
+            resourceUri = GetResourceUri(path);
             if (resourceUri != null)
             {
                 try
                 {
-                    ImageSource? imageSource = null;
-                    imageSource = new BitmapImage(resourceUri);
-                    return imageSource;
+                    return new BitmapImage(resourceUri);
                 }
                 catch (Exception)
                 {
@@ -154,14 +150,12 @@ namespace GALVOTIX.Authenticator.Components
             }
 
             path = Icon.StartsWith("Issuers/") ? "../" + Icon : "../Issuers/" + Icon + ".png";
-            resourceUri = (Uri?)GetResourceUri(path);
+            resourceUri = GetResourceUri(path);
             if (resourceUri != null)
             {
                 try
                 {
-                    ImageSource? imageSource = null;
-                    imageSource = new BitmapImage(resourceUri);
-                    return imageSource;
+                    return new BitmapImage(resourceUri);
                 }
                 catch (Exception)
                 {
@@ -175,8 +169,7 @@ namespace GALVOTIX.Authenticator.Components
         {
             try
             {
-                Uri imageUri = new Uri($"pack://application:,,,/{resourcePath}");
-                return imageUri;
+                return new Uri($"pack://application:,,,/{resourcePath}");
             }
             catch (Exception)
             {

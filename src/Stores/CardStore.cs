@@ -312,7 +312,6 @@ namespace GALVOTIX.Authenticator.Stores
         /// </summary>
         public void MoveCard(Models.CardModel fromCard, Models.CardModel toCard)
         {
-            int fromIndex = fromCard.IndexId;
             int toIndex = toCard.IndexId;
             if (RemoveCard(fromCard))
             {

@@ -89,12 +89,6 @@ namespace GALVOTIX.Authenticator.Stores
 
                     if (hasGALVOTIXData)
                     {
-                        foreach (var file in foundFiles)
-                        {
-                            var fileInfo = new FileInfo(file);
-                            var relativePath = Path.GetRelativePath(parentFolder, file);
-                        }
-
                         bool result = false;
 
                         if (CopyToNewLocation(parentFolder, foundFiles))
@@ -320,8 +314,6 @@ namespace GALVOTIX.Authenticator.Stores
                                 }
                             }
                         }
-
-                        var totalFound = cardStoreFolders.Length;
                     }
                 }
 

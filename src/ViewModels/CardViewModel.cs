@@ -148,10 +148,7 @@ namespace GALVOTIX.Authenticator.ViewModels {
 
         public bool SaveToUserStorage()
         {
-            bool bRet = _cardStore.SaveToUserStorage();
-            if (bRet)
-                return true;
-            return false;
+            return _cardStore.SaveToUserStorage();
         }
     }
 }

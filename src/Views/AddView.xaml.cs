@@ -154,7 +154,7 @@ namespace GALVOTIX.Authenticator.Views
                         //
                         // 50x50 resize, convert base64 and set value
                         //
-                        bitmapSource = ImageUtils.Resize((BitmapSource)bitmapSource, 50, 50);
+                        bitmapSource = ImageUtils.Resize(bitmapSource, 50, 50);
 
                         string? base64 = ImageUtils.ImageSourceToString(bitmapSource);
                         if (base64 != null)

@@ -257,8 +257,7 @@ namespace GALVOTIX.Authenticator.Views
                 CardViewModel? viewModel = this.DataContext as CardViewModel;
                 if (viewModel != null)
                 {
-                    CardModel? selectedCard = viewModel.FindByIndexId(indexId);
-                    return selectedCard;
+                    return viewModel.FindByIndexId(indexId);
                 }
                 else
                 {
@@ -315,12 +314,6 @@ namespace GALVOTIX.Authenticator.Views
 
         private void UserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (sender != null && sender.ToString() == "GALVOTIX.Authenticator.Views.CardView" &&
-                e.Property.ToString() == "DataContext")
-            {
-                var viewModel = ((CardView)sender).DataContext as CardViewModel;
-            }
-
             // The panel is refreshed on every DataContext change, since the card list may be empty
             // from the start and raise no Add event.
             UpdateEmptyPanel();
@@ -362,13 +355,7 @@ namespace GALVOTIX.Authenticator.Views
 
         private CardModel? GetSelectedCardModel()
         {
-            CardModel? selectedCard = OTPCardListBox.SelectedItem as CardModel;
-            if (selectedCard != null)
-            {
-                return selectedCard;
-            }
-
-            return null;
+            return OTPCardListBox.SelectedItem as CardModel;
         }
 
         private void UpdownSlider_PreviewMouseLeftButtonDown(

@@ -52,7 +52,7 @@ namespace GALVOTIX.Authenticator.Views
             {
                 MaskedOtpCodeSwitch.IsDisabled = false;
                 PasscodeSwitch.IsDisabled = false;
-                AccountAuthenticationSwitch.IsDisabled = PasscodeSwitch.IsOn ? false : true;
+                AccountAuthenticationSwitch.IsDisabled = !PasscodeSwitch.IsOn;
                 AutoHideSwitch.IsDisabled = false;
                 TopmostWindowSwitch.IsDisabled = false;
             }
@@ -373,20 +373,19 @@ namespace GALVOTIX.Authenticator.Views
                     NoCache = true
                 };
 
-                var filePath = "authenticator/v" + version.ToString() + "/version.txt";
+                var filePath = "authenticator/v" + version + "/version.txt";
                 try
                 {
                     // Send the request and get the response
                     using (HttpResponseMessage response = await httpClient.GetAsync(filePath))
                     {
-                        var responseResult = await response.Content.ReadAsStringAsync();
-                        string? latestVersion = responseResult;
+                        string? latestVersion = await response.Content.ReadAsStringAsync();
                         if (latestVersion != null)
                         {
                             latestVersion = latestVersion.Trim();
                             if (Version.TryParse(latestVersion, out Version? newVersion) && newVersion > Version.Parse(version))
                             {
-                                string message = "Current Version : " + version.ToString() + "\n"
+                                string message = "Current Version : " + version + "\n"
                                                + "New version : " + latestVersion;
                                 if (MessageBoxEx.Show(
                                         "An updated version is now available. Would you like to visit update site for more informations?" + "\n"
