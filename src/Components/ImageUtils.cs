@@ -95,38 +95,38 @@ namespace GALVOTIX.Authenticator.Components
         /// Resolves an icon: an embedded Base64 image first, then a packaged Issuers resource, then
         /// the default "galvotix" icon.
         /// </summary>
-        public static ImageSource? MakeImageSource(string Icon, string Issuer)
+        public static ImageSource? MakeImageSource(string icon, string issuer)
         {
             // "unknown" or empty falls back to the issuer name; "unknown" with no issuer goes
             // straight to the default icon.
-            if (Icon == "unknown" || Icon == "")
+            if (icon == "unknown" || icon == "")
             {
-                if (Issuer != "")
+                if (issuer != "")
                 {
-                    Icon = Issuer;
+                    icon = issuer;
                 }
-                else if (Icon == "unknown")
+                else if (icon == "unknown")
                 {
-                    Icon = "galvotix";
+                    icon = "galvotix";
                 }
             }
 
             // Strings over 1000 characters are treated as Base64 image data; if decoding fails
             // they fall through to the resource lookup.
-            if (Icon != null && Icon.Length > 1000)
+            if (icon != null && icon.Length > 1000)
             {
                 try
                 {
-                    return StringToImageSource(Icon);
+                    return StringToImageSource(icon);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            if (Icon == "")
+            if (icon == "")
             {
-                Icon = "galvotix";
+                icon = "galvotix";
             }
 
             Uri? resourceUri;
@@ -134,7 +134,7 @@ namespace GALVOTIX.Authenticator.Components
 
             // A value already starting with "Issuers/" is used as a path; a bare name becomes
             // ../Issuers/<name>.png.
-            path = Icon.StartsWith("Issuers/") ? "../" + Icon : "../Issuers/" + Icon + ".png";
+            path = icon.StartsWith("Issuers/") ? "../" + icon : "../Issuers/" + icon + ".png";
             resourceUri = GetResourceUri(path);
             if (resourceUri != null)
             {
@@ -145,11 +145,11 @@ namespace GALVOTIX.Authenticator.Components
                 catch (Exception)
                 {
                     // Loading failed, so the second attempt below uses the default icon.
-                    Icon = "galvotix";
+                    icon = "galvotix";
                 }
             }
 
-            path = Icon.StartsWith("Issuers/") ? "../" + Icon : "../Issuers/" + Icon + ".png";
+            path = icon.StartsWith("Issuers/") ? "../" + icon : "../Issuers/" + icon + ".png";
             resourceUri = GetResourceUri(path);
             if (resourceUri != null)
             {

@@ -476,9 +476,9 @@ namespace GALVOTIX.Authenticator.Stores
         {
             try
             {
-                var tempLogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GALVOTIX", "migration_log.txt");
+                var logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GALVOTIX", "migration_log.txt");
 
-                Directory.CreateDirectory(Path.GetDirectoryName(tempLogPath));
+                Directory.CreateDirectory(Path.GetDirectoryName(logPath));
 
                 var deletionInfo = $"\n=== Source Data Cleanup ===\n" +
                                   $"Date: {DateTime.Now:yyyy-MM-dd HH:mm:ss}\n" +
@@ -496,7 +496,7 @@ namespace GALVOTIX.Authenticator.Stores
 
                 deletionInfo += "\n" + new string('=', 50) + "\n";
 
-                File.AppendAllText(tempLogPath, deletionInfo);
+                File.AppendAllText(logPath, deletionInfo);
             }
             catch (Exception)
             {
@@ -538,9 +538,9 @@ namespace GALVOTIX.Authenticator.Stores
         {
             try
             {
-                var tempLogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GALVOTIX", "migration_log.txt");
+                var logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GALVOTIX", "migration_log.txt");
 
-                Directory.CreateDirectory(Path.GetDirectoryName(tempLogPath));
+                Directory.CreateDirectory(Path.GetDirectoryName(logPath));
 
                 var info = $"\n=== GALVOTIX Data Migration Log ===\n" +
                           $"Date: {DateTime.Now:yyyy-MM-dd HH:mm:ss}\n" +
@@ -559,7 +559,7 @@ namespace GALVOTIX.Authenticator.Stores
 
                 info += "\n" + new string('=', 50) + "\n";
 
-                File.AppendAllText(tempLogPath, info);
+                File.AppendAllText(logPath, info);
             }
             catch (Exception)
             {
